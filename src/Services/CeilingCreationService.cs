@@ -36,7 +36,7 @@ namespace DorvaVan.Services
 
                 try
                 {
-                    if (config.Mode == CeilingMode.SimpleCeiling)
+                    if (config.Mode == CeilingMode.Simple)
                         created += CreateSimpleCeiling(doc, room, config, errors);
                     else
                         created += CreateCeilingsWithCaissons(doc, room, config, errors);
@@ -310,7 +310,7 @@ namespace DorvaVan.Services
             var roomCCW = EnsureCCW(roomBoundary);
             // The inset is measured from the loop passed in. Both callers pass the central panel
             // loop, not the raw room boundary.
-            if (cfg.OffsetMode == OffsetMode.Uniform)
+            if (cfg.OffsetMode == CentralOffsetMode.Uniform)
             {
                 double offsetFeet = cfg.UniformOffsetMm * MmToFeet;
                 return CreateInsetLoop(roomCCW, offsetFeet);

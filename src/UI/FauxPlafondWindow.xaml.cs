@@ -526,6 +526,8 @@ namespace DorvaVan.UI
 
         private void LoadLogo()
         {
+            ImgLogo.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(
+                "pack://application:,,,/DorvaVan;component/Resources/logo_zaldatro.png", UriKind.Absolute));
         }
 
         private void TxtWebsite_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
