@@ -154,6 +154,8 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public Category Category { get; }
         public ElementId LevelId { get; private protected init; } = ElementId.InvalidElementId;
+        private protected ElementId TypeId { get; init; } = ElementId.InvalidElementId;
+        public ElementId GetTypeId() => TypeId;
         public virtual Location? Location => null;
 
         public Parameter? get_Parameter(BuiltInParameter parameterId) => Parameters.GetValueOrDefault(parameterId);
@@ -225,21 +227,17 @@ namespace Autodesk.Revit.DB
 
     public class Ceiling : Element
     {
-        private readonly ElementId _typeId;
-
         private Ceiling(Document document, IList<CurveLoop> loops, ElementId typeId, ElementId levelId)
             : base(document, document.GetElement(typeId)!.Name, BuiltInCategory.OST_Ceilings, isChange: true)
         {
             Loops = loops.ToList();
-            _typeId = typeId;
+            TypeId = typeId;
             LevelId = levelId;
             Parameters[BuiltInParameter.CEILING_HEIGHTABOVELEVEL_PARAM] = new Parameter(document, "Height Offset From Level", 0);
         }
 
         /// <summary>Stand-in only: the loops the ceiling was made from, the first its boundary, the others holes.</summary>
         public IList<CurveLoop> Loops { get; }
-
-        public ElementId GetTypeId() => _typeId;
 
         public static Ceiling Create(Document document, IList<CurveLoop> curveLoops, ElementId ceilingTypeId, ElementId levelId)
         {
@@ -261,6 +259,7 @@ namespace Autodesk.Revit.DB
             : base(document, document.GetElement(typeId)!.Name, BuiltInCategory.OST_Walls, isChange: true)
         {
             _curve = curve;
+            TypeId = typeId;
             LevelId = levelId;
             Parameters[BuiltInParameter.WALL_USER_HEIGHT_PARAM] = new Parameter(document, "Unconnected Height", height);
             Parameters[BuiltInParameter.WALL_BASE_OFFSET] = new Parameter(document, "Base Offset", offset);
