@@ -17,8 +17,8 @@ internal static class Program
         // 1. The open project: a level, two rooms, a ceiling type and a wall type (feet).
         var doc = new Document();
         var level = new Level(doc, "RDC", 0);
-        Room(level, "Salon", 0, 0, 20, 13);
-        Room(level, "Chambre", 20, 0, 12, 13);
+        AddRoom(level, "Salon", 0, 0, 20, 13);
+        AddRoom(level, "Chambre", 20, 0, 12, 13);
         _ = new CeilingType(doc, "Plafond plâtre");
         _ = new WallType(doc, "Cloison 72/48");
         _ = new UIApplication { ActiveUIDocument = new UIDocument(doc) };
@@ -61,7 +61,7 @@ internal static class Program
         Console.WriteLine($"OnShutdown: {application.OnShutdown(controlled)}");
         return result == Result.Succeeded ? 0 : 1;
 
-        void Room(Level on, string name, double x, double y, double width, double depth)
+        void AddRoom(Level on, string name, double x, double y, double width, double depth)
             => _ = new Room(on, name, new XYZ(x, y, 0), new XYZ(x + width, y, 0),
                 new XYZ(x + width, y + depth, 0), new XYZ(x, y + depth, 0));
     }

@@ -27,8 +27,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator +(XYZ a, XYZ b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static XYZ operator -(XYZ a, XYZ b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static XYZ operator *(XYZ a, double f) => new(a.X * f, a.Y * f, a.Z * f);
-
-        public override string ToString() => $"({X:0.######}, {Y:0.######}, {Z:0.######})";
     }
 
     /// <summary>A bounded curve; this stand-in has straight lines only.</summary>
