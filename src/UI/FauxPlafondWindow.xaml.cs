@@ -109,6 +109,7 @@ namespace DorvaVan.UI
             LblPieces.Text         = Localizer.Get("Lbl_Pieces");
             BtnSelectAll.Content   = Localizer.Get("Btn_All");
             BtnClearAll.Content    = Localizer.Get("Btn_None");
+            BtnPickFromModel.Content = Localizer.Get("Btn_PickFromModel");
             LblLevelFilter.Text    = Localizer.Get("Lbl_Level");
             GrpMode.Header         = Localizer.Get("Grp_Mode");
             RbSimple.Content       = Localizer.Get("Rb_Simple");
