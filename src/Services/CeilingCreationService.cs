@@ -141,8 +141,12 @@ namespace DorvaVan.Services
                         centralHoleLoops.Add(holeLoop!);
                     }
                     // When no caisson produced a loop, the list is dropped, so the central panel
-                    // has no holes and no central caissons are created.
-                    if (centralHoleLoops.All(hl => hl == null)) centralHoleLoops = null;
+                    // has no holes and no central caissons are created; this is reported.
+                    if (centralHoleLoops.All(hl => hl == null))
+                    {
+                        errors.Add($"Pièce '{room.Name}' caisson central : décalage trop grand (pièce trop petite ou offset excessif).");
+                        centralHoleLoops = null;
+                    }
                 }
                 // The central panel is created with holes first. The central caissons made
                 // afterwards sit in those holes at their own heights.
@@ -436,7 +440,7 @@ namespace DorvaVan.Services
                                         var w = Wall.Create(doc, c, wallTypeId, levelId, wallBase, wallH, false, false);
                                         if (w != null) cWallIds.Add(w.Id);
                                     }
-                                    catch { /* segment échoué — on continue */ }
+                                    catch (Exception ex) { errors.Add($"{context} mur caisson central : {ex.Message}"); }
                                 }
                                 // A single wall has nothing to join, so at least two are needed.
                                 if (cWallIds.Count >= 2)
@@ -517,7 +521,11 @@ namespace DorvaVan.Services
                     var holeLoop = BuildCentralCaissonLoop(cfg, innerLoopCCW, pxMinC, pyMinC, pxMaxC, pyMaxC);
                     centralHoleLoops.Add(holeLoop!);
                 }
-                if (centralHoleLoops.All(hl => hl == null)) centralHoleLoops = null;
+                if (centralHoleLoops.All(hl => hl == null))
+                {
+                    errors.Add($"{context} caisson central : décalage trop grand (pièce trop petite ou offset excessif).");
+                    centralHoleLoops = null;
+                }
             }
 
             // Plafond central rectangle (avec trous caissons centraux) à hauteur principale
@@ -546,9 +554,9 @@ namespace DorvaVan.Services
         {
             var curves = outerLoop.Cast<Curve>().ToList();
 
-            // Pour les rectangles, reconstruire en offsetant chaque direction
+            // Pour les rectangles alignés sur les axes, reconstruire en offsetant chaque direction
             bool isRect = curves.Count == 4 &&
-                          curves.All(c => c is Line l);
+                          curves.All(c => c is Line l && (Math.Abs(l.Direction.X) < 1e-6 || Math.Abs(l.Direction.Y) < 1e-6));
 
             if (!isRect)
             {
@@ -744,9 +752,9 @@ namespace DorvaVan.Services
 
         private static CurveLoop? CreateInsetLoop(CurveLoop outerLoop, double offsetFeet)
         {
-            // An offset of zero or less returns null. In uniform mode this is reported as "offset
-            // trop grand", so a zero peripheral offset never yields a central panel.
-            if (offsetFeet <= 0) return null;
+            // A zero offset keeps the loop as it is. A negative one returns null, which uniform mode
+            // reports as "offset trop grand".
+            if (offsetFeet <= 0) return offsetFeet == 0 ? outerLoop : null;
 
             try
             {

@@ -117,7 +117,12 @@ public class CeilingCreationTests : ModelTest
         var entree = new Autodesk.Revit.DB.Architecture.Room(Upper, "Entrée",
             new XYZ(0, 0, 0), new XYZ(4000 / Ft, 0, 0), new XYZ(4000 / Ft, 2000 / Ft, 0),
             new XYZ(2000 / Ft, 2000 / Ft, 0), new XYZ(2000 / Ft, 4000 / Ft, 0), new XYZ(0, 4000 / Ft, 0));
-        var config = Coffers(salon, entree);
+        // Four lines, but turned 45° in plan.
+        var combles = new Level(Doc, "Combles", 6000 / Ft);
+        var bureau = new Autodesk.Revit.DB.Architecture.Room(combles, "Bureau",
+            new XYZ(4000 / Ft, 0, 0), new XYZ(8000 / Ft, 4000 / Ft, 0),
+            new XYZ(4000 / Ft, 8000 / Ft, 0), new XYZ(0, 4000 / Ft, 0));
+        var config = Coffers(salon, entree, bureau);
         config.PeripheralOffsetMode = OffsetMode.PerSide;
         config.HasPeripheralWall = false;
         // East and west overlap in the 6000 mm wide room.
@@ -125,12 +130,15 @@ public class CeilingCreationTests : ModelTest
 
         var (count, errors) = Create(config);
 
-        Assert.Equal(4, count);
+        Assert.Equal(6, count);
         Assert.Empty(errors);
         var panels = All<Ceiling>().Where(c => c.GetTypeId() == MainType.Id).ToList();
         AssertRect(Assert.Single(panels, c => c.LevelId == Ground.Id).Loops[0], 400, 400, 5600, 3600);
         AssertLoop(Assert.Single(panels, c => c.LevelId == Upper.Id).Loops[0],
             (400, 400), (3600, 400), (3600, 1600), (1600, 1600), (1600, 3600), (400, 3600));
+        var d = 400 * Math.Sqrt(2);
+        AssertLoop(Assert.Single(panels, c => c.LevelId == combles.Id).Loops[0],
+            (4000, d), (8000 - d, 4000), (4000, 8000 - d), (d, 4000));
     }
 
     [Fact]
