@@ -752,9 +752,9 @@ namespace DorvaVan.Services
 
         private static CurveLoop? CreateInsetLoop(CurveLoop outerLoop, double offsetFeet)
         {
-            // A zero offset keeps the loop as it is. A negative one returns null, which uniform mode
-            // reports as "offset trop grand".
-            if (offsetFeet <= 0) return offsetFeet == 0 ? outerLoop : null;
+            // An offset of zero or less returns null. In uniform mode this is reported as "offset
+            // trop grand", so a zero peripheral offset never yields a central panel.
+            if (offsetFeet <= 0) return null;
 
             try
             {
