@@ -86,18 +86,22 @@ namespace DorvaVan.ExternalEvents
                     var (created, errors) = CeilingCreationService.CreateCeilings(doc, Config);
                     CreatedCount = created;
                     Errors = errors;
-                    // Per-room failures come back in errors and do not clear Success.
-                    Success = true;
 
                     trans.Commit();
+                    // Per-room failures come back in errors and do not clear Success.
+                    Success = true;
                 }
 
                 OnCompleted?.Invoke(CreatedCount, Errors);
             }
             catch (Exception ex)
             {
-                // A throw before Commit leaves the transaction uncommitted, so disposal rolls it
-                // back and 0 is reported.
+                // A callback that throws after the commit has already been called: it is not
+                // called again.
+                if (Success) throw;
+                // A throw before or in Commit leaves the transaction uncommitted, so disposal rolls
+                // it back and 0 is reported.
+                CreatedCount = 0;
                 ErrorMessage = ex.Message;
                 Errors.Add(ex.Message);
                 OnCompleted?.Invoke(0, Errors);

@@ -28,6 +28,7 @@ public class PickRoomsHandler : IExternalEventHandler
         // cancelled or anything fails.
         if (uidoc == null) { OnCompleted?.Invoke(new List<ElementId>()); return; }
 
+        List<ElementId>? ids = null;
         try
         {
             var msg  = Localizer.CurrentLanguage == "fr"
@@ -39,7 +40,7 @@ public class PickRoomsHandler : IExternalEventHandler
                 new RoomSelectionFilter(),
                 msg);
 
-            var ids = refs.Select(r => r.ElementId).ToList();
+            ids = refs.Select(r => r.ElementId).ToList();
             OnCompleted?.Invoke(ids);
         }
         catch (Autodesk.Revit.Exceptions.OperationCanceledException)
@@ -48,6 +49,9 @@ public class PickRoomsHandler : IExternalEventHandler
         }
         catch (Exception)
         {
+            // A callback that throws after the pick has already been called: it is not called
+            // again.
+            if (ids != null) throw;
             OnCompleted?.Invoke(new List<ElementId>());
         }
     }
