@@ -149,7 +149,7 @@ namespace DorvaVan.UI
             LblCentralWallTypeLbl.Text = Localizer.Get("Lbl_WallType");
             LblCentralTypeLbl.Text     = Localizer.Get("Lbl_CeilingTypeShort");
             LblCentralHeightLbl.Text   = Localizer.Get("Lbl_Height");
-            TxtStatus.Text         = Localizer.Get("Sts_Loading");
+            if (_projectData == null) TxtStatus.Text = Localizer.Get("Sts_Loading");
             UpdateSelectionCount();
             BtnRefresh.Content     = Localizer.Get("Btn_Refresh");
             BtnCancel.Content      = Localizer.Get("Btn_Close");
@@ -160,9 +160,16 @@ namespace DorvaVan.UI
         {
             Localizer.Toggle();
             ApplyLocalization();
-            // Re-populate level combo so "All Levels" text updates
+            // Re-populate level combo so "All Levels" text updates; the level filter and the
+            // ticked rooms are put back afterwards.
             if (_projectData != null)
+            {
+                var levelIndex = CboLevel.SelectedIndex;
+                var tickedIds  = _roomItems.Where(r => r.IsSelected).Select(r => r.RoomId).ToList();
                 PopulateLevels(_projectData);
+                CboLevel.SelectedIndex = levelIndex;
+                foreach (var item in _roomItems) item.IsSelected = tickedIds.Contains(item.RoomId);
+            }
         }
 
         // ── Handlers ──────────────────────────────────────────────────────
@@ -538,10 +545,11 @@ namespace DorvaVan.UI
 
         protected override void OnClosed(EventArgs e)
         {
-            // Clearing these callbacks keeps a closed window from being updated by a late GetData
-            // or Create completion.
+            // Clearing these callbacks keeps a closed window from being updated by a late GetData,
+            // Create or pick completion.
             _events.GetDataHandler.OnCompleted = null;
             _events.CreateHandler.OnCompleted  = null;
+            _events.PickRoomsHandler.OnCompleted = null;
             base.OnClosed(e);
         }
     }
