@@ -250,8 +250,8 @@ namespace DorvaVan.Services
                 return;
             }
 
-            var wallBaseOffsetFeet = config.WallHeightFeet;
-            var wallHeightFeet = config.PeripheralHeightFeet;
+            var wallHeightFeet = config.WallHeightFeet;
+            var wallBaseOffsetFeet = config.PeripheralHeightFeet;
 
             // Récupérer les segments du plafond central
             var centralCurves = new List<Curve>();
@@ -273,7 +273,7 @@ namespace DorvaVan.Services
                 {
                     // Wall.Create prend une courbe et crée un mur sur cette courbe
                     var wall = Wall.Create(doc, curve, config.PeripheralWallTypeId, levelId,
-                        wallBaseOffsetFeet, wallHeightFeet, false, false);
+                        wallHeightFeet, wallBaseOffsetFeet, false, false);
                     if (wall != null) wallIds.Add(wall.Id);
                 }
                 catch (Exception ex)
@@ -423,11 +423,11 @@ namespace DorvaVan.Services
                         {
                             // The walls only exist when the main ceiling is higher than the
                             // caisson. For example, a main ceiling at 2800 mm and a caisson at
-                            // 2600 mm give a base of 200 mm (0.656 ft) and a wall height of 2600
-                            // mm (8.53 ft).
-                            double wallBase = (config.MainHeightFromFloorMm - cfg.HeightFromFloorMm) * MmToFeet;
-                            double wallH = cfg.HeightFromFloorMm * MmToFeet;
-                            if (wallBase > 0)
+                            // 2600 mm give a wall height of 200 mm (0.656 ft) on a base offset of
+                            // 2600 mm (8.53 ft).
+                            double wallHeight = (config.MainHeightFromFloorMm - cfg.HeightFromFloorMm) * MmToFeet;
+                            double wallBaseOffset = cfg.HeightFromFloorMm * MmToFeet;
+                            if (wallHeight > 0)
                             {
                                 var cWallIds = new List<ElementId>();
                                 var cIter = loop.GetCurveLoopIterator();
@@ -437,7 +437,7 @@ namespace DorvaVan.Services
                                     if (c.Length < 0.001) continue;
                                     try
                                     {
-                                        var w = Wall.Create(doc, c, wallTypeId, levelId, wallBase, wallH, false, false);
+                                        var w = Wall.Create(doc, c, wallTypeId, levelId, wallHeight, wallBaseOffset, false, false);
                                         if (w != null) cWallIds.Add(w.Id);
                                     }
                                     catch (Exception ex) { errors.Add($"{context} mur caisson central : {ex.Message}"); }
