@@ -108,12 +108,10 @@ namespace DorvaVan.Services
 
             if (config.PeripheralOffsetMode == OffsetMode.Uniform)
             {
-                var peripheralOffsetFeet = config.UniformOffsetFeet;
-
                 // The outer loop is made counterclockwise so that CreateInsetLoop and the hole
                 // reversal work from a known orientation.
                 var roomOuterLoop = EnsureCCW(outerLoop);
-                var innerLoop = CreateInsetLoop(roomOuterLoop, peripheralOffsetFeet);
+                var innerLoop = CreateInsetLoop(roomOuterLoop, config.UniformOffsetFeet);
                 if (innerLoop == null)
                 {
                     errors.Add($"Pièce '{room.Name}' : offset trop grand, aucun espace central disponible.");
@@ -126,11 +124,7 @@ namespace DorvaVan.Services
                 List<CurveLoop>? centralHoleLoops = null;
                 if (config.HasCentralCaissons && config.CentralCaissons.Count > 0)
                 {
-                    var roomBounds = GetRoomPlanBounds(room);
-                    var pxMin = roomBounds.xMin;
-                    var pyMin = roomBounds.yMin;
-                    var pxMax = roomBounds.xMax;
-                    var pyMax = roomBounds.yMax;
+                    var (pxMin, pyMin, pxMax, pyMax) = GetRoomPlanBounds(room);
                     centralHoleLoops = new List<CurveLoop>();
                     foreach (var cfg in config.CentralCaissons)
                     {
@@ -508,17 +502,13 @@ namespace DorvaVan.Services
             List<CurveLoop>? centralHoleLoops = null;
             if (config.HasCentralCaissons && config.CentralCaissons.Count > 0)
             {
-                var roomBoundsForCaissons = GetRoomPlanBounds(room);
-                var pxMinC = roomBoundsForCaissons.xMin;
-                var pyMinC = roomBoundsForCaissons.yMin;
-                var pxMaxC = roomBoundsForCaissons.xMax;
-                var pyMaxC = roomBoundsForCaissons.yMax;
+                var (pxMin, pyMin, pxMax, pyMax) = GetRoomPlanBounds(room);
                 centralHoleLoops = new List<CurveLoop>();
                 foreach (var cfg in config.CentralCaissons)
                 {
                     // A null hole is kept here too, so each entry stays at the same index as its
                     // CentralCaissonConfig.
-                    var holeLoop = BuildCentralCaissonLoop(cfg, innerLoopCCW, pxMinC, pyMinC, pxMaxC, pyMaxC);
+                    var holeLoop = BuildCentralCaissonLoop(cfg, innerLoopCCW, pxMin, pyMin, pxMax, pyMax);
                     centralHoleLoops.Add(holeLoop!);
                 }
                 if (centralHoleLoops.All(hl => hl == null))
@@ -888,6 +878,6 @@ namespace DorvaVan.Services
                 .ToList();
 
         internal static BuiltInCategory GetBuiltInCategory(Element elem)
-            => (BuiltInCategory)elem.Category.BuiltInCategory.GetHashCode();
+            => elem.Category.BuiltInCategory;
     }
 }
